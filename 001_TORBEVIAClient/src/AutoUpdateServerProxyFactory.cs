@@ -1,0 +1,4 @@
+namespace TORBEVIA.Client
+{
+    public delegate IAutoUpdateServerProxy AutoUpdateServerProxyFactory();
+}

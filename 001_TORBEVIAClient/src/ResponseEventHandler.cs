@@ -1,0 +1,4 @@
+namespace TORBEVIA.Client
+{
+    public delegate void ResponseEventHandler(object sender, ResponseEventArgs e);
+}
