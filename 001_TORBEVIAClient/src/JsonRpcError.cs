@@ -7,7 +7,7 @@ namespace TORBEVIA.Client
         public JsonRpcError( JObject error )
         {
             Code = (int) error[ "code" ];
-            Message = (string) error[ "message" ];
+            Message = (string) ( error[ "message" ] ?? error[ "error" ] );
             Data = error[ "data" ];
         }
 
