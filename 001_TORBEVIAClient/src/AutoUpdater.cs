@@ -95,7 +95,7 @@ namespace TORBEVIA.Client
         private IAutoUpdateServerProxy _proxy;
         private EventWaitHandle _checkFinishedEvent;
         private Process _downloaderProcess;
-        private int _downloaderProcessExitCode;
+        private int _downloaderProcessExitCode = -1;
         private AutoUpdater(string appid, string version, AutoUpdateServerProxyFactory factory)
         {
             appid = appid?.Trim();

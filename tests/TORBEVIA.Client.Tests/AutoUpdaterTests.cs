@@ -30,9 +30,13 @@ namespace TORBEVIA.Client.Tests
             Assert.Equal(new Version(2, 0, 0), updater.LatestRemoteVersion);
 
             updater = AutoUpdater.Create("CheckApp", "2.0.0", _server.Url + "/json.rpc");
-            updater.StartBackgroundCheckForNewestVersion(false);
+            updater.StartBackgroundCheckForNewestVersion();
             updater.WaitUntilCheckFinished();
             Assert.Null(updater.LatestRemoteVersion);
+            // Up to date, no download was started
+            int code;
+            string error;
+            Assert.False(updater.WaitUntilDownloadFinished(out code, out error));
         }
 
         [Fact]
