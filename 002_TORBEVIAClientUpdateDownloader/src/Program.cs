@@ -73,13 +73,13 @@ namespace TORBEVIA.Client.UpdateDownloader
                 Uri uri;
                 if (!String.IsNullOrEmpty(url) && Uri.TryCreate(url, UriKind.RelativeOrAbsolute, out uri) && uri.IsFile)
                 {
-                    source = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+                    source = Path.GetFullPath(Path.Combine(upgradeDir, "..", Guid.NewGuid().ToString()));
                     Directory.CreateDirectory(source);
                     CopyDirectoryTree(uri.LocalPath, source, true);
                 }
                 else //downloading from service here.
                 {
-                    source = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+                    source = Path.GetFullPath(Path.Combine(upgradeDir, "..", Guid.NewGuid().ToString()));
                     Directory.CreateDirectory(source);
                     var tempFile = Path.GetTempFileName();
                     try

@@ -35,6 +35,15 @@ namespace TORBEVIA.Client.Tests
 
             Assert.Equal(0, RunDownloader($"--appid=A --version=1.0 --dir=\"{dir}\" --url=\"{new Uri(source)}\""));
             Assert.Equal("1.0", File.ReadAllText(Path.Combine(dir, "sub", "app.txt")));
+            Directory.Delete(dir, true);
+
+            // A dir on another volume than the temp folder, holding an older copy
+            dir = Path.Combine("/dev/shm", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "old.txt"), "");
+            Assert.Equal(0, RunDownloader($"--appid=A --version=1.0 --dir=\"{dir}\" --url=\"{new Uri(source)}\""));
+            Assert.Equal("1.0", File.ReadAllText(Path.Combine(dir, "sub", "app.txt")));
+            Assert.False(File.Exists(Path.Combine(dir, "old.txt")));
             Directory.Delete(source, true);
             Directory.Delete(dir, true);
         }
