@@ -459,9 +459,8 @@ namespace TORBEVIA.Client
                 return false;
             }
 
-            int envver = Environment.Version.Major;
             string[] updaterExes;
-            if (envver == 2)
+            if (Environment.Version.Major == 2)
             {
                 updaterExes = Directory.GetFiles(packageDir, "*AutoUpdater.Net2.exe");
             }

@@ -21,8 +21,7 @@ namespace TORBEVIA.Client
                         Id = (string)id;
                         break;
                     case JTokenType.Guid:
-                        var guid = (Guid)id;
-                        Id = guid.ToString();
+                        Id = ((Guid)id).ToString();
                         break;
                     default:
                         throw new Exception("Unexpected JSON-RPC response id type: " + id.Type);
